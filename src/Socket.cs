@@ -8,7 +8,7 @@ using System.Text;
 namespace MagicLens
 {
     /// <summary>
-    /// TCP client that reads tracking frames from a fixed server and parses a 4x4 pose matrix into
+    /// TCP client that reads tracking frames from the TrackerAddress server and parses a 4x4 pose matrix into
     /// position and axis vectors on a background thread.
     /// </summary>
     class Socket
@@ -31,7 +31,7 @@ namespace MagicLens
         public Socket()
         {
             packages = 0;
-            adress = "192.168.0.129";
+            adress = Properties.Settings.Default.TrackerAddress;
             port = 54321;
             connected = false;
             receivedData = new byte[4096];

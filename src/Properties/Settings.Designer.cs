@@ -12,5 +12,14 @@ namespace MagicLens.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("192.168.0.129")]
+        public string TrackerAddress {
+            get {
+                return ((string)(this["TrackerAddress"]));
+            }
+        }
     }
 }
