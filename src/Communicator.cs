@@ -61,8 +61,8 @@ namespace MagicLens
             {
                 lens.NewHead();
             }
-            // Reads the socket arrays by reference while the parser thread may be rewriting them,
-            // so one frame can mix values from two packets.
+            // Takes the socket arrays by reference; the matrix is filled under the socket's lock, so
+            // one frame never mixes values from two packets.
             headPosition = e.OldValue;
             tabletPosition = socket.Position;
             tabletXVector = socket.XVector;
@@ -80,21 +80,24 @@ namespace MagicLens
             {
                 // Column 3 takes the translation and columns 0 to 2 the X, Y and Z axes, mirroring
                 // the layout parsed in Socket.
-                tabletMatrix.SetElement(0, 3, tabletPosition[0]);
-                tabletMatrix.SetElement(1, 3, tabletPosition[1]);
-                tabletMatrix.SetElement(2, 3, tabletPosition[2]);
+                lock (socket)
+                {
+                    tabletMatrix.SetElement(0, 3, tabletPosition[0]);
+                    tabletMatrix.SetElement(1, 3, tabletPosition[1]);
+                    tabletMatrix.SetElement(2, 3, tabletPosition[2]);
 
-                tabletMatrix.SetElement(0, 2, tabletZVector[0]);
-                tabletMatrix.SetElement(1, 2, tabletZVector[1]);
-                tabletMatrix.SetElement(2, 2, tabletZVector[2]);
+                    tabletMatrix.SetElement(0, 2, tabletZVector[0]);
+                    tabletMatrix.SetElement(1, 2, tabletZVector[1]);
+                    tabletMatrix.SetElement(2, 2, tabletZVector[2]);
 
-                tabletMatrix.SetElement(0, 1, tabletYVector[0]);
-                tabletMatrix.SetElement(1, 1, tabletYVector[1]);
-                tabletMatrix.SetElement(2, 1, tabletYVector[2]);
+                    tabletMatrix.SetElement(0, 1, tabletYVector[0]);
+                    tabletMatrix.SetElement(1, 1, tabletYVector[1]);
+                    tabletMatrix.SetElement(2, 1, tabletYVector[2]);
 
-                tabletMatrix.SetElement(0, 0, tabletXVector[0]);
-                tabletMatrix.SetElement(1, 0, tabletXVector[1]);
-                tabletMatrix.SetElement(2, 0, tabletXVector[2]);
+                    tabletMatrix.SetElement(0, 0, tabletXVector[0]);
+                    tabletMatrix.SetElement(1, 0, tabletXVector[1]);
+                    tabletMatrix.SetElement(2, 0, tabletXVector[2]);
+                }
 
                 lens.setTabletMatrix(tabletMatrix);
             }
@@ -210,12 +213,12 @@ namespace MagicLens
         {
             waitevent.WaitOne();
             Console.WriteLine("Receive started");
-            // Receives forever; a failing socket makes ReceiveData return false at once, repeating
-            // every 10 ms.
-            while(true)
+            // Receives until the connection fails or the server closes it, then connects again.
+            while(socket.ReceiveData())
             {
-                socket.ReceiveData();               
             }
+            socket.connected = false;
+            restartSocket();
             
         }
 

@@ -54,6 +54,9 @@ namespace MagicLens
         {
             try
             {
+                // Releases the socket of a failed attempt or of a dropped connection.
+                if (sock != null)
+                    sock.Close();
                 sock = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 sock.Connect(ipEndPoint);
                 // Callers loop on connected, so it must reflect the outcome of every attempt,
@@ -84,7 +87,7 @@ namespace MagicLens
                 Thread.Sleep(10);
                 byte[] tempreceivedData = new byte[4096];
                 // A zero-byte read means the peer closed; nothing is signalled and the method
-                // still returns true.
+                // returns false.
                 int tempreceived = sock.Receive(tempreceivedData);
                 if (tempreceived != 0)
                 {
@@ -100,7 +103,7 @@ namespace MagicLens
 
                     waitevent.Set();
                 }
-                return true;
+                return tempreceived != 0;
             }
             catch (Exception ex)
             {
@@ -184,18 +187,21 @@ namespace MagicLens
                                 // The matrix is row-major: columns 0 to 2 give the X, Y and Z
                                 // axes, column 3 the translation, e.g. fields 3, 7 and 11 form the
                                 // position.
-                                XVector[0] = matrixData[0];
-                                XVector[1] = matrixData[4];
-                                XVector[2] = matrixData[8];
-                                YVector[0] = matrixData[1];
-                                YVector[1] = matrixData[5];
-                                YVector[2] = matrixData[9];
-                                ZVector[0] = matrixData[2];
-                                ZVector[1] = matrixData[6];
-                                ZVector[2] = matrixData[10];
-                                Position[0] = matrixData[3];
-                                Position[1] = matrixData[7];
-                                Position[2] = matrixData[11];
+                                lock (this)
+                                {
+                                    XVector[0] = matrixData[0];
+                                    XVector[1] = matrixData[4];
+                                    XVector[2] = matrixData[8];
+                                    YVector[0] = matrixData[1];
+                                    YVector[1] = matrixData[5];
+                                    YVector[2] = matrixData[9];
+                                    ZVector[0] = matrixData[2];
+                                    ZVector[1] = matrixData[6];
+                                    ZVector[2] = matrixData[10];
+                                    Position[0] = matrixData[3];
+                                    Position[1] = matrixData[7];
+                                    Position[2] = matrixData[11];
+                                }
                             }
                             else
                                 Console.WriteLine("MISSING ELEMENTS!");

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Kitware.VTK;
 using Microsoft.Kinect;
 using Xunit;
@@ -13,26 +14,31 @@ namespace MagicLens.Tests
     /// <summary>
     /// The lens jobs joined as MainWindow joins them, with a TcpListener on this machine as the
     /// tracking server and the Kinect stand-in's sensor as the viewer. The tests share the
-    /// listener's port and the one sensor, so they stay in this class and run one after another.
+    /// listener and the one sensor, so they stay in this class and run one after another.
     /// </summary>
     public class LensTests
     {
         // The tablet at (1, 2, 3), turned so that its X axis is (0, 1, 0), Y (0, 0, 1) and Z
         // (1, 0, 0). Row-major, the axes and the position are the columns.
         const string Pose = "%0;0;1;1;1;0;0;2;0;1;0;3;0;0;0;1$";
+        // The same tablet moved to (1, 2, 4).
+        const string MovedPose = "%0;0;1;1;1;0;0;2;0;1;0;4;0;0;0;1$";
 
         static KinectSensor sensor = KinectSensor.KinectSensors[0];
+        static TcpListener listener = new TcpListener(IPAddress.Loopback, 54321);
+        // The Communicator's last connection stays open, so it makes no new one while another test
+        // accepts its own.
+        static TcpClient lastTracker;
 
         static LensTests()
         {
             Properties.Settings.Default["TrackerAddress"] = "127.0.0.1";
+            listener.Start();
         }
 
         [Fact]
         public void HeadAndTabletPoseMakeTheLensCamera()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 54321);
-            listener.Start();
             Kinect.Kinect kinect = new Kinect.Kinect();
             Tablet.Tablet tablet = new Tablet.Tablet();
             vtkRenderWindow window = vtkRenderWindow.New();
@@ -43,16 +49,7 @@ namespace MagicLens.Tests
             using (TcpClient tracker = listener.AcceptTcpClient())
             {
                 // The head sits 0.1 along the tablet's X, 0.2 along its Y and 0.5 along its normal.
-                // The pose goes on until it reaches the lens: the socket skips its first packet.
-                vtkCamera cam = null;
-                for (int ii = 0; ii < 100 && (cam == null || cam.GetFocalPoint()[2] != 3.0); ii++)
-                {
-                    Send(tracker, Pose);
-                    Thread.Sleep(50);
-                    sensor.DeliverSkeletonFrame(Viewer(1.5f, 2.1f, 3.2f, JointTrackingState.Tracked));
-                    cam = renderer.GetActiveCamera();
-                }
-                listener.Stop();
+                vtkCamera cam = Follow(tracker, Pose, renderer, 3.0);
 
                 Assert.True(tablet.HasHeadPosition);
                 AssertNear(new[] { 1.0, 2.0, 3.0 }, cam.GetFocalPoint());
@@ -67,6 +64,29 @@ namespace MagicLens.Tests
                 sensor.DeliverSkeletonFrame(Viewer(1.5f, 2.1f, 3.2f, JointTrackingState.Tracked));
                 Assert.True(tablet.HasHeadPosition);
             }
+
+            // The tracker drops the connection: the lens connects again and follows the new pose.
+            Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(5000));
+            lastTracker = accept.Result;
+            AssertNear(new[] { 1.0, 2.0, 4.0 }, Follow(lastTracker, MovedPose, renderer, 4.0).GetFocalPoint());
+        }
+
+        /// <summary>
+        /// Sends the pose with a head frame until the lens camera looks at the tablet's new height;
+        /// the pose is sent more than once, as the socket skips its first packet.
+        /// </summary>
+        static vtkCamera Follow(TcpClient tracker, string pose, vtkRenderer renderer, double z)
+        {
+            vtkCamera cam = null;
+            for (int ii = 0; ii < 100 && (cam == null || cam.GetFocalPoint()[2] != z); ii++)
+            {
+                Send(tracker, pose);
+                Thread.Sleep(50);
+                sensor.DeliverSkeletonFrame(Viewer(1.5f, 2.1f, 3.2f, JointTrackingState.Tracked));
+                cam = renderer.GetActiveCamera();
+            }
+            return cam;
         }
 
         [Fact]
@@ -75,8 +95,6 @@ namespace MagicLens.Tests
             StringWriter output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(TextWriter.Synchronized(output));
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 54321);
-            listener.Start();
             try
             {
                 Socket socket = new Socket();
@@ -104,7 +122,6 @@ namespace MagicLens.Tests
             }
             finally
             {
-                listener.Stop();
                 Console.SetOut(console);
             }
         }
