@@ -11,7 +11,7 @@ namespace MagicLens
         public MainWindow()
         {
             InitializeComponent();
-            communicator = new Communicator(KinecWindowControl.kinect, LensViewerControl.settings);
+            communicator = new Communicator(KinectWindowControl.kinect, LensViewerControl.settings);
         }
 
         private void Close(object sender, CancelEventArgs e)

@@ -15,9 +15,9 @@ namespace MagicLens
     {
         System.Net.Sockets.Socket sock;
         IPEndPoint ipEndPoint;
-        IPAddress ipAdress;
+        IPAddress ipAddress;
         int port;
-        string adress;
+        string address;
         byte[] receivedData;
 
         public bool connected;
@@ -31,7 +31,7 @@ namespace MagicLens
         public Socket()
         {
             packages = 0;
-            adress = Properties.Settings.Default.TrackerAddress;
+            address = Properties.Settings.Default.TrackerAddress;
             port = 54321;
             connected = false;
             receivedData = new byte[4096];
@@ -40,8 +40,8 @@ namespace MagicLens
             // the first packet arrives.
             SplitStringThread = new Thread(new ThreadStart(this.splitString));
             SplitStringThread.Start();
-            ipAdress = IPAddress.Parse(adress);
-            ipEndPoint = new IPEndPoint(ipAdress, port);
+            ipAddress = IPAddress.Parse(address);
+            ipEndPoint = new IPEndPoint(ipAddress, port);
             // Parsed values are written into these arrays in place, so readers holding a reference
             // see updates without calling the getter again.
             Position = new double[3];
@@ -65,7 +65,7 @@ namespace MagicLens
 
                 if (sock.Connected)
                 {
-                    Console.WriteLine(Dns.GetHostEntry(ipAdress).HostName);
+                    Console.WriteLine(Dns.GetHostEntry(ipAddress).HostName);
                     Console.WriteLine("Connection succesful");
 
                 }
