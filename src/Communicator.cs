@@ -142,12 +142,9 @@ namespace MagicLens
             camdist[1] = headPosition[1] - tabletMatrix.GetElement(1, 3);
             camdist[2] = headPosition[2] - tabletMatrix.GetElement(2, 3);
             camdist[3] = 0.0;
-            double distance = Math.Sqrt(camdist[0] * camdist[0] + camdist[1] * camdist[1] + camdist[2] * camdist[2]);
-            vtkMatrix4x4 tempMatrix = vtkMatrix4x4.New();
-            tempMatrix.DeepCopy(tabletMatrix);
             // tempVec holds the head offset in tablet axes: [0] along X, [1] along Y, [2] along
             // the tablet normal.
-            double[] tempVec = MultiplyMatrixandVector(camdist, tempMatrix);
+            double[] tempVec = MultiplyMatrixandVector(camdist, tabletMatrix);
             cam = new vtkCamera();
             // The eye sits on the tablet normal at the head's normal distance, looking at the
             // tablet centre; the in-plane offset is applied through view shear instead.
